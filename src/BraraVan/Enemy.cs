@@ -101,7 +101,7 @@ namespace BraraVan
 		public override string GetExtraInfo()
 		{
 			if (dead || !aggressive) {
-				return String.Empty;
+				return string.Empty;
 			} else {
 				return "DETECTED YOU";
 			}

@@ -11,6 +11,7 @@ using Text = UnityEngine.UI.Text;
 using T = UnityEngine.Transform;
 using PList = System.Collections.Generic.List<UnityEngine.GameObject>;
 using TList = System.Collections.Generic.List<BraraVan.Level.Tile>;
+using Helpers = BraraVan.Base.Helpers;
 
 using BraraVan.Base;
 

@@ -178,8 +178,8 @@ namespace BraraVan
         public void RandomUpSkill()
         {
             // Random.Range with ints excludes the upper bound, so this picks one of the four
-            // categories starting at Gun.
-            player.AddSkill((Item.Category)Random.Range((int)Item.Category.Gun, (int)Item.Category.Gun + 4), 1);
+            // categories starting at SkillEstimate.
+            player.AddSkill((Item.Category)Random.Range((int)Item.Category.SkillEstimate, (int)Item.Category.SkillEstimate + 4), 1);
         }
 
         void OnGUI()
@@ -429,7 +429,7 @@ namespace BraraVan
             {
                 var bomb = curBombs[i];
 
-                // A bomb made with time 2 shows "3...", "2...", "1..." on the next three steps and
+                // A bomb made with time 3 shows "3...", "2...", "1..." on the next three steps and
                 // explodes on the fourth, when time drops to -1.
                 bomb.time--;
                 if (bomb.time < 0)
@@ -586,7 +586,7 @@ namespace BraraVan
 
         public Item GenerateItem(Vector3 pos, int index = -1)
         {
-            Item i = Instantiate(index < 0 ? itemPrefabs.GetRandomElement() : itemPrefabs[index]);
+            Item i = Instantiate(itemPrefabs[index < 0 ? Probabilities.GetRandomIndex(itemProbabilities) : index]);
             Vector3 offset = new Vector3(Random.Range(-1f, 1f), 0, Random.Range(-1f, 1f)).normalized * tileSize * 0.3f + Vector3.up * Random.value * 0.02f;
             i.transform.position = pos + offset;
             i.transform.Rotate(0, Random.value * 360f, 0, Space.Self);
@@ -780,7 +780,7 @@ namespace BraraVan
             });
         }
 
-        public void MakeBomb(Waypoint<Position3> wp, GameObject go, int time)
+        public void MakeBomb(Waypoint<Position3> wp, GameObject go, int time = 3)
         {
             if (go == null)
                 return;

@@ -1,0 +1,133 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using BraraVan.Base;
+
+namespace BraraVan.Host
+{
+    /// <summary>
+    /// The engine host's part: starts the engine on the menu, turns typed commands into input
+    /// frames, lets the game settle and prints the screen as text.
+    /// </summary>
+    public static class Driver
+    {
+        /// <summary>At most 2 s of frames while a tween or a delayed call is pending.</summary>
+        const int SettleFrames = 60;
+
+        public static void Start(int seed)
+        {
+            Random.InitState(seed);
+            EngineHost.SceneBuilder = Scenes.Build;
+            EngineHost.Start("menu");
+            Settle();
+        }
+
+        /// <summary>Plays one command; false when it is not known.</summary>
+        public static bool Play(string command)
+        {
+            var parts = command.Trim().Split(' ', System.StringSplitOptions.RemoveEmptyEntries);
+            float a = 0f, b = 0f;
+            if (parts.Length == 0 || parts.Skip(1).Any(p => !float.TryParse(p, NumberStyles.Float, CultureInfo.InvariantCulture, out _)))
+                return false;
+            if (parts.Length > 1) a = float.Parse(parts[1], CultureInfo.InvariantCulture);
+            if (parts.Length > 2) b = float.Parse(parts[2], CultureInfo.InvariantCulture);
+
+            switch (parts[0])
+            {
+                case "w": Input.SetAxis("Vertical", 1f); break;
+                case "s": Input.SetAxis("Vertical", -1f); break;
+                case "d": Input.SetAxis("Horizontal", 1f); break;
+                case "a": Input.SetAxis("Horizontal", -1f); break;
+                case "space": Input.PressKey(KeyCode.Space); break;
+                case "tab": Input.PressKey(KeyCode.Tab); break;
+                case "i": Input.PressKey(KeyCode.I); break;
+                case "esc": Input.PressKey(KeyCode.Escape); break;
+                case "hover": Input.mousePosition = new Vector3(a, UnityEngine.Screen.height - b, 0f); break;
+                case "click":
+                    Input.mousePosition = new Vector3(a, UnityEngine.Screen.height - b, 0f);
+                    Input.SetMouseButton(0, true);
+                    EngineHost.Frame();
+                    Input.SetMouseButton(0, false);
+                    break;
+                case "look":
+                    Input.SetMouseButton(1, true);
+                    Input.SetAxis("Mouse X", a);
+                    Input.SetAxis("Mouse Y", b);
+                    EngineHost.Frame();
+                    Input.SetMouseButton(1, false);
+                    break;
+                case "sleep":
+                    for (int i = 0; i < a / Time.deltaTime; i++) EngineHost.Frame();
+                    break;
+                default:
+                    return false;
+            }
+            EngineHost.Frame();
+            Settle();
+            return true;
+        }
+
+        static void Settle()
+        {
+            int frames = 0;
+            do EngineHost.Frame();
+            while (EngineHost.Pending && ++frames < SettleFrames);
+        }
+
+        /// <summary>The texts of the last frame, then in the game the map around the player and the objects in view.</summary>
+        public static string Screen()
+        {
+            var lines = new List<string>();
+            foreach (var d in GUI.Drawn)
+            {
+                string text = Regex.Replace(d.text, "<.*?>", string.Empty);
+                string line = d.button ? $"[{text}] at {Mathf.RoundToInt(d.rect.center.x)},{Mathf.RoundToInt(d.rect.center.y)}" : text;
+                if (!string.IsNullOrWhiteSpace(text) && !lines.Contains(line)) lines.Add(line);
+            }
+            var sb = new StringBuilder(string.Join("\n", lines)).AppendLine();
+            if (EngineHost.CurrentScene == "game" && Main.Inst != null && Main.Inst.Player.waypoint != null)
+                Map(sb);
+            return sb.ToString();
+        }
+
+        static Position3 TileOf(Vector3 world) => Position3.RoundedVector(new Vector3(world.x, 0f, world.z) / Main.Inst.tileSize);
+
+        static void Map(StringBuilder sb)
+        {
+            var level = Main.Inst.Level;
+            var player = Main.Inst.Player;
+            var items = EngineHost.FindAll<Item>().Select(i => TileOf(i.transform.position)).ToList();
+            var portals = EngineHost.FindAll<Portal>().Where(p => p.tile != null).Select(p => p.tile.pos3).ToList();
+            var at = player.waypoint.pos3;
+            for (int z = 4; z >= -4; z--)
+            {
+                for (int x = -4; x <= 4; x++)
+                {
+                    var pos = at + new Position3(x, 0, z);
+                    var tile = level.GetTile(pos);
+                    sb.Append(pos == at ? '@'
+                        : tile == null ? ' '
+                        : tile.wp != null && tile.wp.curEnemies.Any(e => e != null) ? 'E'
+                        : items.Contains(pos) ? 'i'
+                        : portals.Contains(pos) ? 'O'
+                        : tile.height > 0 ? '#' : '.');
+                }
+                sb.AppendLine();
+            }
+            Vector3 f = player.Cam.transform.forward;
+            int facing = Mathf.RoundToInt(Mathf.Repeat(Mathf.Atan2(f.x, f.z) * Mathf.Rad2Deg, 360f) / 90f) % 4;
+            sb.AppendLine("Facing " + new[] { "north", "east", "south", "west" }[facing]);
+
+            int mask = LayerMask.GetMask("Enemy", "Item", "Circle");
+            foreach (var c in EngineHost.FindAll<BoxCollider>().Where(c => c.enabled && (mask & 1 << c.gameObject.layer) != 0))
+            {
+                Vector3 p = player.Cam.WorldToScreenPoint(c.transform.TransformPoint(c.center));
+                if (p.z > 0f && p.x >= 0f && p.x < UnityEngine.Screen.width && p.y > 0f && p.y <= UnityEngine.Screen.height)
+                    sb.AppendLine($"{c.gameObject.name.Replace("(Clone)", string.Empty)} at {Mathf.RoundToInt(p.x)},{Mathf.RoundToInt(UnityEngine.Screen.height - p.y)}");
+            }
+        }
+    }
+}
