@@ -81,11 +81,15 @@ namespace BraraVan.Host
         public static string Screen()
         {
             var lines = new List<string>();
+            var shown = new List<DrawnText>();
             foreach (var d in GUI.Drawn)
             {
-                string text = Regex.Replace(d.text, "<.*?>", string.Empty);
-                string line = d.button ? $"[{text}] at {Mathf.RoundToInt(d.rect.center.x)},{Mathf.RoundToInt(d.rect.center.y)}" : text;
-                if (!string.IsNullOrWhiteSpace(text) && !lines.Contains(line)) lines.Add(line);
+                string text = Regex.Replace(d.text, "<.*?>", string.Empty).TrimEnd();
+                // A shadow copy is the same text a few pixels beside one already shown.
+                if (string.IsNullOrWhiteSpace(text) || shown.Any(s => s.text == text && Mathf.Abs(s.rect.x - d.rect.x) <= 6 && Mathf.Abs(s.rect.y - d.rect.y) <= 6))
+                    continue;
+                shown.Add(new DrawnText { text = text, rect = d.rect });
+                lines.Add(d.button ? $"[{text}] at {Mathf.RoundToInt(d.rect.center.x)},{Mathf.RoundToInt(d.rect.center.y)}" : text);
             }
             var sb = new StringBuilder(string.Join("\n", lines)).AppendLine();
             if (EngineHost.CurrentScene == "game" && Main.Inst != null && Main.Inst.Player.waypoint != null)

@@ -142,9 +142,12 @@ namespace UnityEngine
                     ey = (float)System.Math.Atan2(-2f * (x * z - w * y), 1f - 2f * (y * y + z * z));
                     ez = 0f;
                 }
-                return new Vector3(Mathf.Repeat(ex * Mathf.Rad2Deg, 360f), Mathf.Repeat(ey * Mathf.Rad2Deg, 360f), Mathf.Repeat(ez * Mathf.Rad2Deg, 360f));
+                // Rounded to a thousandth of a degree, so float noise does not turn 90 into 89.99999.
+                return new Vector3(Degrees(ex), Degrees(ey), Degrees(ez));
             }
         }
+
+        static float Degrees(float radians) => Mathf.Repeat((float)System.Math.Round(radians * Mathf.Rad2Deg, 3), 360f) % 360f;
 
         public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
 
