@@ -27,6 +27,9 @@ namespace BraraVan.Tests
             s = Play("click " + At(s, "Continue"));
             s = Play("click " + At(s, "Music volume: 75%"));
             Assert.Contains("[Music volume: 100%]", s);
+            for (int volume = 100; volume < 200; volume += 25)
+                s = Play("click " + At(s, "Music volume: " + volume + "%"));
+            Assert.Contains("[Music volume: 0%]", s);
             Play("click " + At(s, "Exit"));
             Assert.True(EngineHost.QuitRequested);
         }

@@ -229,5 +229,120 @@ namespace BraraVan.Tests
             Assert.Equal(3, sweet.Count);
             Assert.Equal(4, odd.Count);
         }
+
+        [Fact]
+        public void MovesAreBlockedByWallsEnemiesAndWeight()
+        {
+            Start();
+            ClearEnemies();
+            int wall = Enumerable.Range(0, 4).First(i => Tile(Level.dirsPos3[i]).wp == null);
+            var at = ThePlayer.waypoint;
+            ThePlayer.Move(Level.dirsVec3[wall]);
+            Play("sleep 0.1");
+            Assert.Same(at, ThePlayer.waypoint);
+
+            int free = FreeDirection();
+            var e = Spawn(3, Tile(Level.dirsPos3[free]));
+            ThePlayer.Move(Level.dirsVec3[free]);
+            Play("sleep 0.1");
+            Assert.Same(at, ThePlayer.waypoint);
+            e.GetShot(1000, e.transform.position, Vector3.up);
+            Play("sleep 0.5");
+
+            while (Get<List<Item>>(ThePlayer, "inventory").Count <= Get<int>(ThePlayer, "inventoryMaxSize"))
+                GiveItem(0);
+            ThePlayer.Move(Level.dirsVec3[free]);
+            Assert.Contains("Can't move, too heavy!", Play("sleep 0.1"));
+            Assert.Same(at, ThePlayer.waypoint);
+        }
+
+        [Fact]
+        public void AnOuterWallShotDownIsWalledOffAgain()
+        {
+            Start();
+            var outer = Get<Dictionary<Position3, Level.Tile>>(TheLevel, "allTilesByPos").Values
+                .First(t => t.height == 1 && t.walls[0].name.StartsWith("Crystal") && Level.dirsPos3.Any(d => TheLevel.GetTile(t.pos3 + d) == null));
+            outer.walls[0].GetComponent<Shootable>().GetShot(1000, outer.worldPos, Vector3.up);
+            Assert.NotNull(outer.wp);
+            foreach (var d in Level.dirsPos3)
+                Assert.NotNull(TheLevel.GetTile(outer.pos3 + d));
+            Assert.Contains(outer.wp.neighbours, n => n != null);
+        }
+
+        [Fact]
+        public void BombHitsTheThreeByThreeTilesAroundIt()
+        {
+            Start();
+            ClearEnemies();
+            var center = ThePlayer.waypoint;
+            int dir = FreeDirection();
+            var near = Spawn(0, Tile(Level.dirsPos3[dir]));
+            var ring = Get<Dictionary<Position3, Level.Tile>>(TheLevel, "allTilesByPos").Values
+                .First(t => t.wp != null && System.Math.Max(System.Math.Abs(t.pos3.x - center.pos3.x), System.Math.Abs(t.pos3.z - center.pos3.z)) == 2);
+            var far = Spawn(0, ring);
+            var item = TheMain.GenerateItem(TheLevel.GetTile(center.pos3 + Level.dirsPos3[dir]).worldPos, 0);
+            TheMain.MakeBomb(center, new GameObject("bomb"), 0);
+            var s = Play("space");
+            Assert.Contains("A bomb exploded!", s);
+            Assert.True(near == null);
+            Assert.True(far != null);
+            Assert.True(item == null);
+            Assert.True(TheMain.dead);
+        }
+
+        [Fact]
+        public void ThePortalOpensAfterTheShareOfKills()
+        {
+            Start();
+            int max = Get<int>(TheMain, "enemyMaxCount");
+            Assert.Equal(Mathf.CeilToInt(0.3f * max), Get<int>(TheMain, "enemyExitCount"));
+            Set(TheMain, "enemyExitCount", 2);
+            Assert.Contains("Mission: Kill at least 2 aliens!", Play("sleep 0.1"));
+            TheMain.RemoveEnemy(Enemies[0]);
+            Assert.Contains("Mission: Kill at least 1 alien!", Play("sleep 0.1"));
+            Assert.False(TheMain.CanSwitchLevel());
+            TheMain.RemoveEnemy(Enemies[1]);
+            Assert.True(TheMain.CanSwitchLevel());
+            TheMain.stepping = true;
+            Assert.False(TheMain.CanSwitchLevel());
+        }
+
+        [Fact]
+        public void TheSecondEscapeCountsWithinOneSecond()
+        {
+            Start();
+            Play("esc", "sleep 1.2");
+            Assert.Contains("Press ESC again to quit", Play("esc"));
+            Assert.Equal("game", EngineHost.CurrentScene);
+        }
+
+        [Fact]
+        public void AnAggressiveEnemyFollowsThePlayer()
+        {
+            Start();
+            ClearEnemies();
+            var tiles = Get<Dictionary<Position3, Level.Tile>>(TheLevel, "allTilesByPos").Values.Where(t => t.wp != null);
+            var start = tiles.First(t => Pathfinding.Find(t.wp, ThePlayer.waypoint, out var p) && p.Length == 4);
+            var e = Spawn(0, start);
+            e.GetShot(0, e.transform.position, Vector3.up);
+            Play("space");
+            Assert.True(Pathfinding.Find(Get<Waypoint<Position3>>(e, "curWP"), ThePlayer.waypoint, out var path));
+            Assert.Equal(3, path.Length);
+        }
+
+        [Fact]
+        public void MusicFadesOverAndLivesOnAcrossScenes()
+        {
+            Start();
+            var music = EngineHost.FindAll<Music>().Single();
+            Assert.Equal(2, music.GetComponentsInChildren<AudioSource>().Length);
+            Play("sleep 3.1");
+            var track = music.GetComponentsInChildren<AudioSource>().Single();
+            Assert.Equal("cave", track.clip.name);
+            Assert.Equal(0.25f * 0.75f, track.volume, 4);
+            Play("esc", "esc", "sleep 3.1");
+            Assert.Same(music, EngineHost.FindAll<Music>().Single());
+            Assert.Equal("title", music.GetComponentsInChildren<AudioSource>().Single().clip.name);
+        }
     }
 }
