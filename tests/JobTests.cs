@@ -82,10 +82,9 @@ namespace BraraVan.Tests
         [Fact]
         public void WaitWithSpaceOrTheButton()
         {
-            var s = Play();
-            s = Start();
+            Start();
             var before = ThePlayer.waypoint.pos3;
-            s = Play("space");
+            var s = Play("space");
             s = Play("click " + At(s, "Wait"));
             Assert.Equal(2, Regex.Matches(s, "You wait\\.").Count);
             Assert.Equal(before, ThePlayer.waypoint.pos3);
@@ -182,7 +181,6 @@ namespace BraraVan.Tests
             Assert.True(Health > 1);
             Assert.DoesNotContain("[A medkit]", s);
 
-            var fruit = EngineHost.FindAll<Item>();
             s = Drop(s, "A sweet fruit");
             Assert.Contains("You dropped a sweet fruit.", s);
             Assert.DoesNotContain("[A sweet fruit]", s);
