@@ -29,11 +29,13 @@ namespace BraraVan.Host
         public static bool Play(string command)
         {
             var parts = command.Trim().Split(' ', System.StringSplitOptions.RemoveEmptyEntries);
-            float a = 0f, b = 0f;
-            if (parts.Length == 0 || parts.Skip(1).Any(p => !float.TryParse(p, NumberStyles.Float, CultureInfo.InvariantCulture, out _)))
+            var numbers = new float[System.Math.Max(2, parts.Length)];
+            if (parts.Length == 0)
                 return false;
-            if (parts.Length > 1) a = float.Parse(parts[1], CultureInfo.InvariantCulture);
-            if (parts.Length > 2) b = float.Parse(parts[2], CultureInfo.InvariantCulture);
+            for (int i = 1; i < parts.Length; i++)
+                if (!float.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out numbers[i - 1]))
+                    return false;
+            float a = numbers[0], b = numbers[1];
 
             switch (parts[0])
             {
@@ -128,10 +130,18 @@ namespace BraraVan.Host
             int mask = LayerMask.GetMask("Enemy", "Item", "Circle");
             foreach (var c in EngineHost.FindAll<BoxCollider>().Where(c => c.enabled && (mask & 1 << c.gameObject.layer) != 0))
             {
-                Vector3 p = player.Cam.WorldToScreenPoint(c.transform.TransformPoint(c.center));
-                if (p.z > 0f && p.x >= 0f && p.x < UnityEngine.Screen.width && p.y > 0f && p.y <= UnityEngine.Screen.height)
-                    sb.AppendLine($"{c.gameObject.name.Replace("(Clone)", string.Empty)} at {Mathf.RoundToInt(p.x)},{Mathf.RoundToInt(UnityEngine.Screen.height - p.y)}");
+                if (ScreenPoint(c, out int x, out int y))
+                    sb.AppendLine($"{c.gameObject.name.Replace("(Clone)", string.Empty)} at {x},{y}");
             }
+        }
+
+        /// <summary>Where the centre of a collider is on the screen (origin top left); false when it is not in view.</summary>
+        public static bool ScreenPoint(BoxCollider c, out int x, out int y)
+        {
+            Vector3 p = Main.Inst.Player.Cam.WorldToScreenPoint(c.transform.TransformPoint(c.center));
+            x = Mathf.RoundToInt(p.x);
+            y = Mathf.RoundToInt(UnityEngine.Screen.height - p.y);
+            return p.z > 0f && p.x >= 0f && p.x < UnityEngine.Screen.width && p.y > 0f && p.y <= UnityEngine.Screen.height;
         }
     }
 }

@@ -71,18 +71,14 @@ namespace UnityEngine
             scale = new Vector2(scale.x * s.x, scale.y * s.y);
         }
 
-        static Rect ToScreen(Rect r)
+        /// <summary>The rect on the screen, or null when a scroll view clips it away; a shown text is kept.</summary>
+        static Rect? Record(Rect r, string text, bool button)
         {
             r = ToLocalOfScrolls(r);
-            return new Rect(r.x * scale.x + offset.x, r.y * scale.y + offset.y, r.width * scale.x, r.height * scale.y);
-        }
-
-        static bool Visible(Rect r) => scrolls.All(s => r.y + r.height > s.clip.y && r.y < s.clip.yMax);
-
-        static Rect Record(Rect r, string text, bool button)
-        {
-            var screen = ToScreen(r);
-            if (!string.IsNullOrEmpty(text) && Visible(ToLocalOfScrolls(r)))
+            if (!scrolls.All(s => r.y + r.height > s.clip.y && r.y < s.clip.yMax))
+                return null;
+            var screen = new Rect(r.x * scale.x + offset.x, r.y * scale.y + offset.y, r.width * scale.x, r.height * scale.y);
+            if (!string.IsNullOrEmpty(text))
                 Drawn.Add(new DrawnText { text = text, rect = screen, button = button });
             return screen;
         }
@@ -103,9 +99,9 @@ namespace UnityEngine
 
         public static bool Button(Rect position, string text)
         {
-            Rect screen = Record(position, text, true);
+            Rect? screen = Record(position, text, true);
             var mouse = new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y);
-            return Input.GetMouseButtonUp(0) && screen.Contains(mouse) && Visible(ToLocalOfScrolls(position));
+            return screen.HasValue && Input.GetMouseButtonUp(0) && screen.Value.Contains(mouse);
         }
 
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect)

@@ -57,10 +57,8 @@ namespace BraraVan.Tests
         /// <summary>Where a collider is on the screen, as a command's X Y.</summary>
         public static string At(Component c)
         {
-            var box = c.GetComponent<BoxCollider>();
-            Vector3 p = ThePlayer.Cam.WorldToScreenPoint(c.transform.TransformPoint(box.center));
-            Assert.True(p.z > 0 && p.x >= 0 && p.x < 1200 && p.y >= 0 && p.y < 800, c.name + " is not in view");
-            return Mathf.RoundToInt(p.x) + " " + Mathf.RoundToInt(800 - p.y);
+            Assert.True(Driver.ScreenPoint(c.GetComponent<BoxCollider>(), out int x, out int y), c.name + " is not in view");
+            return x + " " + y;
         }
 
         /// <summary>Turns the view with the right button to a direction: 0 north, 1 east, 2 south, 3 west.</summary>
