@@ -77,6 +77,8 @@ namespace BraraVan.Host
             int frames = 0;
             do EngineHost.Frame();
             while (EngineHost.Pending && ++frames < SettleFrames);
+            // What the last delayed call changed is seen by the others in the next frame.
+            EngineHost.Frame();
         }
 
         /// <summary>The texts of the last frame, then in the game the map around the player and the objects in view.</summary>

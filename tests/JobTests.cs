@@ -54,18 +54,22 @@ namespace BraraVan.Tests
         [Fact]
         public void MoveWithKeysAndDirectionButtons()
         {
-            var s = Start();
-            Face(0);
+            Start();
+            // The buttons take the click even while the view faces a wall.
+            int wall = System.Array.FindIndex(Level.dirsPos3, d => Tile(d) != null && Tile(d).wp == null);
+            Assert.True(wall >= 0);
+            Face(wall);
             int dir = FreeDirection();
             var before = ThePlayer.waypoint.pos3;
+            Play("click " + At(Driver.Screen(), new[] { "Forward", "Right", "Back", "Left" }[dir]));
+            Assert.Equal(before + Level.dirsPos3[dir], ThePlayer.waypoint.pos3);
+
+            Face(0);
+            dir = FreeDirection();
+            before = ThePlayer.waypoint.pos3;
             Play(new[] { "w", "d", "s", "a" }[dir]);
             Assert.Equal(before + Level.dirsPos3[dir], ThePlayer.waypoint.pos3);
             Assert.Equal(ThePlayer.waypoint.worldPos, ThePlayer.transform.position);
-
-            dir = FreeDirection();
-            before = ThePlayer.waypoint.pos3;
-            Play("click " + At(Driver.Screen(), new[] { "Forward", "Right", "Back", "Left" }[dir]));
-            Assert.Equal(before + Level.dirsPos3[dir], ThePlayer.waypoint.pos3);
         }
 
         [Fact]
@@ -248,14 +252,15 @@ namespace BraraVan.Tests
                 Assert.Contains("Mission: Find the portal!", Driver.Screen());
                 var portal = EngineHost.FindAll<Portal>().Single();
                 Assert.True(Pathfinding.Find(ThePlayer.waypoint, portal.tile.wp, out var path));
+                string s = null;
                 for (int i = 1; i < path.Length; i++)
                 {
-                    ThePlayer.Move(Level.dirsVec3[System.Array.FindIndex(Level.dirsPos3, d => path[i - 1].pos3 + d == path[i].pos3)]);
-                    Play("sleep 0.1");
+                    Face(System.Array.FindIndex(Level.dirsPos3, d => path[i - 1].pos3 + d == path[i].pos3));
+                    s = Play("w");
                 }
-                Play("sleep 0.1");
+                // The step onto the portal shows the next floor in its own screen.
+                Assert.Contains(floor < 2 ? "Mission: Kill" : "CONGRATULATIONS!", s);
             }
-            Assert.Contains("CONGRATULATIONS!", Driver.Screen());
         }
 
         [Fact]
