@@ -49,10 +49,8 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
-
-        public void Play() => isPlaying = true;
-        public void Pause() => isPlaying = false;
+        public void Play() { }
+        public void Pause() { }
     }
 
     public class AudioClip : Object { }
@@ -62,9 +60,8 @@ namespace UnityEngine
         public AudioClip clip;
         public float volume = 1f;
         public bool loop;
-        public bool isPlaying { get; private set; }
 
-        public void Play() => isPlaying = true;
+        public void Play() { }
     }
 
     public class TextAsset : Object

@@ -169,7 +169,7 @@ namespace UnityEngine
         public static int height => 800;
     }
 
-    public enum KeyCode { None, Tab, Escape, Space, A, D, I, S, W }
+    public enum KeyCode { Tab, Escape, Space, I }
 
     public static class Input
     {

@@ -6,9 +6,8 @@ namespace HighlightingSystem
     public class Highlighter : MonoBehaviour
     {
         public bool seeThrough = true;
-        public Color onColor { get; private set; }
 
-        public void On(Color color) => onColor = color;
+        public void On(Color color) { }
     }
 
     public class HighlightingBase : MonoBehaviour

@@ -46,8 +46,7 @@ namespace UnityEngine
 
         public static void DontDestroyOnLoad(Object obj)
         {
-            GameObject go = obj as GameObject ?? (obj as Component)?.gameObject;
-            if (go != null) go.transform.root.gameObject.keep = true;
+            ((GameObject)obj).transform.root.gameObject.keep = true;
         }
 
         public static T Instantiate<T>(T original) where T : Object => Copy(original, null, false);
@@ -146,7 +145,6 @@ namespace UnityEngine
 
         public int layer { get; set; }
         public Transform transform { get; }
-        public GameObject gameObject => this;
 
         public GameObject(string name = "GameObject")
         {
@@ -244,7 +242,6 @@ namespace UnityEngine
             set => localRotation = parent == null ? value : Quaternion.Inverse(parent.rotation) * value;
         }
 
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => parent == null ? localScale : Vector3.Scale(parent.lossyScale, localScale);
 

@@ -1,7 +1,7 @@
 // Stand-in for the game engine's physics queries (UnityEngine): box colliders taken as boxes
 // aligned to the world axes, on named layers; rays and sphere casts find the nearest box in
 // front (one that holds the start point is not hit, as in the engine), and OverlapBox finds boxes
-// that touch. Disabled colliders, inactive objects and, where asked, triggers are left out.
+// that touch. Disabled colliders and inactive objects are left out.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -14,7 +14,6 @@ namespace UnityEngine
         [SerializeField] bool m_Enabled = true;
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        public bool isTrigger;
     }
 
     public class BoxCollider : Collider
@@ -41,7 +40,7 @@ namespace UnityEngine
 
     public static class LayerMask
     {
-        static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Player", "Circle", "Enemy", "Item" };
+        static readonly string[] names = { "Default", "", "", "", "", "", "", "", "Player", "Circle", "Enemy", "Item" };
 
         public static int NameToLayer(string name) => System.Array.IndexOf(names, name);
 
@@ -50,14 +49,14 @@ namespace UnityEngine
 
     public static class Physics
     {
-        static IEnumerable<BoxCollider> Colliders(int mask, QueryTriggerInteraction q) =>
-            EngineHost.FindAll<BoxCollider>().Where(c => c.enabled && (mask & 1 << c.gameObject.layer) != 0 && !(c.isTrigger && q == QueryTriggerInteraction.Ignore));
+        static IEnumerable<BoxCollider> Colliders(int mask) =>
+            EngineHost.FindAll<BoxCollider>().Where(c => c.enabled && (mask & 1 << c.gameObject.layer) != 0);
 
-        static bool Cast(Ray ray, float radius, out RaycastHit hit, float maxDistance, int mask, QueryTriggerInteraction q)
+        static bool Cast(Ray ray, float radius, out RaycastHit hit, float maxDistance, int mask)
         {
             hit = default;
             bool found = false;
-            foreach (var c in Colliders(mask, q))
+            foreach (var c in Colliders(mask))
             {
                 c.Bounds(radius, out var min, out var max);
                 if (Enter(ray, min, max, out float t, out Vector3 normal) && t <= maxDistance && (!found || t < hit.distance))
@@ -98,17 +97,17 @@ namespace UnityEngine
         }
 
         public static bool Raycast(Ray ray, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction) =>
-            Cast(ray, 0f, out _, maxDistance, layerMask, queryTriggerInteraction);
+            Cast(ray, 0f, out _, maxDistance, layerMask);
 
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction) =>
-            Cast(ray, radius, out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
+            Cast(ray, radius, out hitInfo, maxDistance, layerMask);
 
         public static bool SphereCast(Ray ray, float radius, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction) =>
-            Cast(ray, radius, out _, maxDistance, layerMask, queryTriggerInteraction);
+            Cast(ray, radius, out _, maxDistance, layerMask);
 
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
         {
-            return Colliders(layerMask, queryTriggerInteraction).Where(c =>
+            return Colliders(layerMask).Where(c =>
             {
                 c.Bounds(0f, out var min, out var max);
                 return min.x <= center.x + halfExtents.x && max.x >= center.x - halfExtents.x

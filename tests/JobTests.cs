@@ -5,6 +5,7 @@ using BraraVan.Base.Helpers;
 using BraraVan.Host;
 using UnityEngine;
 using Xunit;
+using static BraraVan.Host.Scenes;
 using static BraraVan.Tests.TestGame;
 
 namespace BraraVan.Tests

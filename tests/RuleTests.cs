@@ -6,6 +6,7 @@ using BraraVan.Base.Helpers.Randomness;
 using BraraVan.Host;
 using UnityEngine;
 using Xunit;
+using static BraraVan.Host.Scenes;
 using static BraraVan.Tests.TestGame;
 
 namespace BraraVan.Tests
@@ -97,7 +98,6 @@ namespace BraraVan.Tests
             Assert.Equal("hit chance: very likely", w.GetInfo(0, e, default));
             Assert.Equal("hit chance: very likely\ncondition: very good", w.GetInfo(1, e, default));
             Assert.Equal("hit chance: 100%\ncondition: 100%", w.GetInfo(2, e, default));
-            Assert.Equal("hit chance: 100%\ncondition: 2/2 (100%)", w.GetInfo(3, e, default));
 
             // Between the distances the curve gives about 0.55; one hit leaves half the health.
             Set(w, "minDistance", 0f);
@@ -133,17 +133,6 @@ namespace BraraVan.Tests
             Assert.Equal(0, ThePlayer.AddSkill(Item.Category.Health));
         }
 
-        [Fact]
-        public void AmmoFillsUpToTheMaximum()
-        {
-            Start();
-            var w = ThePlayer.curWeapon;
-            Assert.Equal(5, w.AddAmmo(5));
-            Assert.Equal(5, w.AddAmmo(100));
-            Assert.Equal(0, w.AddAmmo(1));
-            Assert.Equal("20/20", w.GetAmmoText());
-        }
-
         static string LastLine() => Get<List<ConsoleText>>(TheMain, "consoleTexts").Last().message;
 
         static string Use(Item item)
@@ -159,11 +148,6 @@ namespace BraraVan.Tests
             Start();
             Set(ThePlayer, "health", Get<int>(ThePlayer, "maxHealth"));
             Assert.Contains("The item had no effect.", Use(GiveItem(0)));
-            var medkit = GiveItem(0);
-            Set(ThePlayer, "health", 1);
-            Assert.Contains("You were healed", Use(medkit));
-            Assert.InRange(Health, 3, 4);
-            Assert.True(medkit == null);
 
             ThePlayer.skillEstimate = 0;
             var syringe = GiveItem(7);

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using BraraVan.Base;
 using BraraVan.Host;
@@ -33,18 +32,7 @@ namespace BraraVan.Tests
             return Driver.Screen();
         }
 
-        public static T Get<T>(object target, string field) => (T)Field(target, field).GetValue(target);
-
-        public static void Set(object target, string field, object value) => Field(target, field).SetValue(target, value);
-
-        static FieldInfo Field(object target, string field)
-        {
-            for (var t = target.GetType(); ; t = t.BaseType)
-            {
-                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (f != null) return f;
-            }
-        }
+        public static T Get<T>(object target, string field) => (T)Scenes.Field(target, field).GetValue(target);
 
         /// <summary>The centre of a button or the point of an object as the screen lists it.</summary>
         public static string At(string screen, string name)

@@ -12,6 +12,7 @@ namespace BraraVan.Base
 
         private Transform target;
         private bool alignRotation;
+        private Vector3 offset;
         private float endTime;
 
         public GameObject Instantiate(Vector3 position)
@@ -20,12 +21,14 @@ namespace BraraVan.Base
         }
 
         /// <summary>
-        /// Keeps the effect on the target, turned with it when alignRotation is set.
+        /// Keeps the effect at the offset from the target that it has now, turned with the
+        /// target when alignRotation is set.
         /// </summary>
         public void Follow(Transform target, bool alignRotation)
         {
             this.target = target;
             this.alignRotation = alignRotation;
+            offset = transform.position - target.position;
         }
 
         private void Start()
@@ -37,7 +40,7 @@ namespace BraraVan.Base
         {
             if (target != null)
             {
-                transform.position = target.position;
+                transform.position = target.position + offset;
                 if (alignRotation)
                     transform.rotation = target.rotation;
             }

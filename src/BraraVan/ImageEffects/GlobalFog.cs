@@ -3,7 +3,8 @@ using UnityEngine;
 namespace BraraVan.ImageEffects.Modified
 {
     /// <summary>
-    /// The camera's distance fog settings. Drawing the fog is the renderer's work.
+    /// Stand-in for the renderer's fog image effect: the camera's distance fog settings.
+    /// Drawing the fog is the renderer's work.
     /// </summary>
     public class GlobalFog : MonoBehaviour
     {

@@ -12,7 +12,7 @@ namespace BraraVan.Base.Helpers
         /// </summary>
         public static T GetRandomElement<T>(this IList<T> list)
         {
-            if (list == null || list.Count == 0)
+            if (list.Count == 0)
                 return default(T);
             return list[Random.Range(0, list.Count)];
         }
