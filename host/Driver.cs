@@ -137,10 +137,29 @@ namespace BraraVan.Host
             }
         }
 
-        /// <summary>Where the centre of a collider is on the screen (origin top left); false when it is not in view.</summary>
+        /// <summary>
+        /// Where a click reaches a collider on the screen (origin top left): its centre, else the first point of a
+        /// 3 x 3 x 3 grid over 0.8 of its box where it does, else its centre even so; false when that is not in view.
+        /// </summary>
         public static bool ScreenPoint(BoxCollider c, out int x, out int y)
         {
-            Vector3 p = Main.Inst.Player.Cam.WorldToScreenPoint(c.transform.TransformPoint(c.center));
+            var cam = Main.Inst.Player.Cam;
+            // i = 13 is the grid's centre, so the centre comes first.
+            foreach (int i in Enumerable.Range(13, 27))
+            {
+                var offset = new Vector3(i % 3 - 1, i / 3 % 3 - 1, i / 9 % 3 - 1) * 0.4f;
+                // As the player's cast: the first collider on the ray through the clicked pixel.
+                if (InView(cam, c.transform.TransformPoint(c.center + Vector3.Scale(c.size, offset)), out x, out y)
+                    && Physics.SphereCast(cam.ScreenPointToRay(new Vector3(x, UnityEngine.Screen.height - y, 0f)), 0.01f, out var hit, 1000f, ~0, QueryTriggerInteraction.Ignore)
+                    && hit.collider == c)
+                    return true;
+            }
+            return InView(cam, c.transform.TransformPoint(c.center), out x, out y);
+        }
+
+        static bool InView(Camera cam, Vector3 world, out int x, out int y)
+        {
+            Vector3 p = cam.WorldToScreenPoint(world);
             x = Mathf.RoundToInt(p.x);
             y = Mathf.RoundToInt(UnityEngine.Screen.height - p.y);
             return p.z > 0f && p.x >= 0f && p.x < UnityEngine.Screen.width && p.y > 0f && p.y <= UnityEngine.Screen.height;

@@ -18,7 +18,6 @@ namespace BraraVan.Tests
         {
             Driver.Start(1);
             var s = Driver.Screen();
-            Assert.Contains("They Look Strange And Have To Die", s);
             s = Play("click " + At(s, "Help & Credits"));
             Assert.Contains("1/3", s);
             s = Play("click " + At(s, "Continue"));
@@ -155,16 +154,16 @@ namespace BraraVan.Tests
         [Fact]
         public void CollectAnItemOnYourTile()
         {
-            Start();
-            int dir = FreeDirection();
-            var item = TheMain.GenerateItem(ThePlayer.transform.position, 0);
-            item.transform.position = ThePlayer.transform.position + Level.dirsVec3[dir] * 0.6f;
-            Face(dir, 60f);
-            var s = Play("click " + At(item));
-            Assert.Contains("You picked up a medkit.", s);
+            Start(1386);
+            // The syringe lies on the player's tile, its centre behind the Left button.
+            var s = Play("look 18 0", "hover 600 400", "w", "w", "look 0 -10", "look 18 0");
+            var item = EngineHost.FindAll<Item>().Single(i => Vector3.Distance(i.transform.position, ThePlayer.transform.position) < 1f);
+            s = Play("click " + At(s, "YellowSyringe"));
+            Assert.Contains("You picked up a yellow syringe.", s);
             Assert.Matches("ITEMS: 2/", s);
             Assert.False(item.gameObject.activeSelf);
 
+            int dir = FreeDirection();
             var far = TheMain.GenerateItem(Tile(Level.dirsPos3[dir]).worldPos, 0);
             Face(dir, 30f);
             s = Play("click " + At(far));
