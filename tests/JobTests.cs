@@ -217,6 +217,14 @@ namespace BraraVan.Tests
             Assert.Contains("The crawler hit you!", s);
             Assert.True(Health < health);
             Assert.Equal(0f, Vector3.Angle(e.transform.forward, ThePlayer.transform.position - e.transform.position), 1);
+
+            // An enemy killed while its attack is under way neither fires nor deals damage.
+            health = Health;
+            Set(e, "attackAccuracy", 1f);
+            TheMain.Step(1f);
+            e.GetShot(1000, e.transform.position, Vector3.up);
+            Play("sleep 1.5");
+            Assert.Equal(health, Health);
         }
 
         [Fact]

@@ -111,6 +111,9 @@ namespace BraraVan.Tests
             Set(w, "maxDistance", 0.5f);
             Assert.Equal("hit chance: very unlikely", w.GetInfo(0, e, default));
             Assert.StartsWith("hit chance: 0%", w.GetInfo(2, e, default));
+            // Out of range, the accuracy skill alone gives 0.24.
+            ThePlayer.skillAccuracy = 3;
+            Assert.StartsWith("hit chance: unlikely\n", w.GetInfo(1, e, default));
 
             var far = TheMain.GenerateItem(ThePlayer.transform.position + Vector3.right * 4f, 0);
             Assert.Equal("You see an item.", far.GetInfo(3, ThePlayer.transform.position));

@@ -206,10 +206,16 @@ namespace BraraVan
 			// Fires after 0.1 to 0.5 of time, and damage lands 0.5 of time later. With time 1,
 			// damage arrives between 0.6 s and 1.0 s. A miss still calls Damage with 0.
 			Timing.CallDelayed (0.5f * time - UnityEngine.Random.value * 0.4f * time, delegate() {
+				if (dead) {
+					return;
+				}
 				SetUVs (billbDir, 2);
 				ShootEffect effect = Instantiate (shootEffect, transform.position + Vector3.up * 0.35f, Quaternion.identity);
 				effect.GetComponent<ShootEffect> ().Init (Main.Inst.Player.transform.position, Vector3.up, 0.5f * time, hit ? 0.1f : 0.5f);
 				Timing.CallDelayed (0.5f * time, delegate() {
+					if (dead) {
+						return;
+					}
 					SetUVs (billbDir, 0);
 					Main.Inst.Player.Damage (hit ? attackDamage : 0, this.transform.position + Vector3.up, this);
 				});
@@ -334,6 +340,7 @@ namespace BraraVan
 					Quaternion rotTarget = Quaternion.LookRotation (nextWP.worldPos - transform.position);
 					targetRot = rotTarget.eulerAngles;
 					nextWP.Remove (this);
+					nextWP = null;
 					exhaustion += movePauseTurns;
 					if (attackOnSight) {
 						DoAttackNow (time);

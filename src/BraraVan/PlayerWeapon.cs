@@ -116,7 +116,7 @@ namespace BraraVan {
                 else if (prob > 0.9f) { res += "very likely"; }
                 else if (prob > 0.7f) { res += "likely"; }
                 else if (prob > 0.5f) { res += "so-so"; }
-                else if (prob > 0.3f) { res += "unlikely"; }
+                else { res += "unlikely"; }
             }
             else if (knowledge == 2) {
                 if (prob <= 0) { res += "0%"; }
