@@ -217,20 +217,20 @@ namespace BraraVan
             }
 
             // hot input vars
-            bool rightDown = Input.GetMouseButtonDown(0);
-            bool rightUp = Input.GetMouseButtonUp(0);
-            bool rightHold = Input.GetMouseButton(0);
-            bool leftUp = Input.GetMouseButtonUp(1);
-            bool leftHold = Input.GetMouseButton(1);
+            bool leftDown = Input.GetMouseButtonDown(0);
+            bool leftUp = Input.GetMouseButtonUp(0);
+            bool leftHold = Input.GetMouseButton(0);
+            bool rightUp = Input.GetMouseButtonUp(1);
+            bool rightHold = Input.GetMouseButton(1);
 
-            if (rightDown)
+            if (leftDown)
             {
                 // Remembers whether the press began on a direction button. If it did, holding that
                 // button repeats the step instead of starting a mouse look.
                 lmbStartFree = !(success && curButtonDir != null);
             }
 
-            if (rightHold && !lmbStartFree)
+            if (leftHold && !lmbStartFree)
             {
                 if (success && curButtonDir != null)
                 {
@@ -240,12 +240,12 @@ namespace BraraVan
                     {
                         curButtonDir.Move();
                     }
-                    rightHold = false;
+                    leftHold = false;
                 }
             }
 
             // looking, look around
-            if ((rightHold && lmbStartFree) || leftHold)
+            if ((leftHold && lmbStartFree) || rightHold)
             {
                 camPitch = Mathf.Clamp(camPitch - Input.GetAxis("Mouse Y") * rotateSpeed, -60f, 60f);
                 lookTransform.localEulerAngles = new Vector3(camPitch, lookTransform.localEulerAngles.y, 0f);
@@ -254,7 +254,7 @@ namespace BraraVan
             }
 
             // lock/unlock cursor
-            if (leftHold)
+            if (rightHold)
             {
                 Cursor.lockState = CursorLockMode.Locked;
             }
@@ -264,11 +264,11 @@ namespace BraraVan
             }
 
             // shooting/collecting
-            if (rightUp)
+            if (leftUp)
             {
                 // A click counts as shoot or collect only if the mouse did not drag-look during
                 // the press, unless the other button is held.
-                if (!looked || leftHold)
+                if (!looked || rightHold)
                 {
                     if (curShootable != null)
                     {
@@ -314,7 +314,7 @@ namespace BraraVan
             oldVert = vert;
             oldHorz = horz;
 
-            if (rightUp || leftUp)
+            if (leftUp || rightUp)
             {
                 looked = false;
             }
