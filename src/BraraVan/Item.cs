@@ -133,12 +133,12 @@ namespace BraraVan {
                 // For ammo effectMin names the weapon index it fits and effectMax is the rounds
                 // still held.
                 if (w != null && w.Index == effectMin) {
-                    var add = effectMax;
+                    var before = effectMax;
                     // AddAmmo returns how many rounds were taken; e.g. 5 held, 3 taken leaves 2 in
                     // this item.
                     effectMax -= w.AddAmmo(effectMax);
                     // Nothing taken means the weapon was already full, so the item is kept.
-                    if (add == effectMax) {
+                    if (before == effectMax) {
                         Main.Inst.Console("Weapon already full!", Color.cyan);
                     } else {
                         Main.Inst.Console("Reloaded weapon!", Color.green);

@@ -130,9 +130,9 @@ namespace BraraVan {
             var uv = mesh.uv;
             mf.sharedMesh = mesh;
             // Picks one of 4 columns and row 1 or 3 of the texture atlas.
-            var handUV = new Vector2(Rnd.Range(0, 4), 3f - (Rnd.value < 0.5f ? 2 : 0));
+            var atlasOffset = new Vector2(Rnd.Range(0, 4), 3f - (Rnd.value < 0.5f ? 2 : 0));
             for (int i = 0; i < mesh.vertexCount; ++i) {
-                uv[i] += handUV;
+                uv[i] += atlasOffset;
             }
             mesh.uv = uv;
         }
@@ -193,23 +193,23 @@ namespace BraraVan {
             int resCount = 0;
             int resManhattan = 0;
             foreach (var kvp in allTilesByPos) {
-                var sure = kvp.Value;
-                if (sure.height > 0 || sure.wp == null || sure == tile) {
+                var candidate = kvp.Value;
+                if (candidate.height > 0 || candidate.wp == null || candidate == tile) {
                     continue;
                 }
-                var m = tile.pos3.GetManhattanDistanceTo(sure.pos3);
+                var m = tile.pos3.GetManhattanDistanceTo(candidate.pos3);
                 Waypoint<Position3>[] wps;
-                if (Helpers.Pathfinding.Find(tile.wp, sure.wp, out wps)) {
+                if (Helpers.Pathfinding.Find(tile.wp, candidate.wp, out wps)) {
                     // Either measure being larger wins, so the result depends on dictionary order
                     // rather than a strict maximum.
                     if (resCount < wps.Length || resManhattan < m) {
-                        res = sure;
+                        res = candidate;
                         resCount = wps.Length;
                         resManhattan = m;
                     }
                 } else {
                     if (resManhattan < m) {
-                        res = sure;
+                        res = candidate;
                         resCount = m;
                         resManhattan = m;
                     }

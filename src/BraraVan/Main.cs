@@ -42,7 +42,7 @@ namespace BraraVan
         private List<Bomb> curBombs = new List<Bomb>();
 
         private Rect btnWaitRect, btnInventoryRect, btnSkillsRect;
-        private bool msgRandom;
+        private bool msgAlternate;
         public bool stepping { get; set; }
 
         private GUIStyle infoStyle;
@@ -747,8 +747,8 @@ namespace BraraVan
         {
             // Each new message alternates its last argument between 15 and -15, so messages that
             // pop up in a row fan out in opposite directions.
-            msgPrefab.CreateNew(msg, 1f, pos, color, size, 1.5f * speed, !msgRandom ? 15f : -15f);
-            msgRandom = !msgRandom;
+            msgPrefab.CreateNew(msg, 1f, pos, color, size, 1.5f * speed, !msgAlternate ? 15f : -15f);
+            msgAlternate = !msgAlternate;
         }
 
         private int enemyMaxCount, enemyExitCount;

@@ -119,14 +119,14 @@ namespace BraraVan
 
         public string GetHealthText()
         {
-            string hu = "HEALTH: " + health + "/" + maxHealth + "\n";
-            if (curWeapon != null) hu += "AMMO: " + curWeapon.GetAmmoText() + "\n";
-            string iu = "ITEMS: " + inventory.Count + "/" + inventoryMaxSize;
+            string healthText = "HEALTH: " + health + "/" + maxHealth + "\n";
+            if (curWeapon != null) healthText += "AMMO: " + curWeapon.GetAmmoText() + "\n";
+            string itemsText = "ITEMS: " + inventory.Count + "/" + inventoryMaxSize;
             // Being over capacity is allowed but marked red. Move refuses non-zero directions in
             // that state.
-            if (inventory.Count > inventoryMaxSize) iu = "<color=red>" + iu + "</color>";
-            hu += iu + "\n";
-            return hu;
+            if (inventory.Count > inventoryMaxSize) itemsText = "<color=red>" + itemsText + "</color>";
+            healthText += itemsText + "\n";
+            return healthText;
         }
 
         public PlayerWeapon CreateNewWeapon(PlayerWeapon weaponPrefab)
@@ -454,8 +454,8 @@ namespace BraraVan
             health = Mathf.Min(health + h, maxHealth);
             // Reports the requested amount h, not the actual gain. Near the cap, the message can
             // show more than was healed.
-            int newHealth = health - oldHealth;
-            if (newHealth == 0)
+            int healed = health - oldHealth;
+            if (healed == 0)
             {
                 Main.Inst.Console("The item had no effect.", Color.cyan);
             }
@@ -478,16 +478,16 @@ namespace BraraVan
             // is iterating over it. The index is captured at click time.
             Timing.CallDelayed(0f, () =>
             {
-                GameObject c = inventory[index].gameObject;
+                GameObject go = inventory[index].gameObject;
                 if (destroy)
                 {
                     inventory[index].OnDestroyFromInventory();
-                    Destroy(c);
+                    Destroy(go);
                 }
                 else
                 {
                     inventory[index].OnDropFromInventory();
-                    Main.Inst.PutBackItem(c, waypoint);
+                    Main.Inst.PutBackItem(go, waypoint);
                 }
                 inventory.RemoveAt(index);
             });
@@ -535,54 +535,54 @@ namespace BraraVan
             float entryHeight = 55f;
             float buttonSpacing = 12f;
             // Height of the five skill rows, used to center the block vertically, plus 20.
-            float nsy = entryHeight * 5f + buttonSpacing * 5f;
-            Rect skillReact = new Rect(sw * 0.5f - 400f, 20f + sh * 0.5f - nsy * 0.5f, 800f, entryHeight);
-            Rect boxReact = new Rect(skillReact);
-            boxReact.x -= 12f;
-            boxReact.width += 24f;
-            boxReact.height += 8f;
-            skillReact.x += 20f;
+            float skillsHeight = entryHeight * 5f + buttonSpacing * 5f;
+            Rect skillRect = new Rect(sw * 0.5f - 400f, 20f + sh * 0.5f - skillsHeight * 0.5f, 800f, entryHeight);
+            Rect boxRect = new Rect(skillRect);
+            boxRect.x -= 12f;
+            boxRect.width += 24f;
+            boxRect.height += 8f;
+            skillRect.x += 20f;
             // This changes the alignment on the style object passed in by the caller.
             style.alignment = TextAnchor.MiddleLeft;
 
-            boxReact.y = skillReact.y - 4f;
-            GUI.Box(boxReact, GUIContent.none);
-            GUI.Label(skillReact, "Maximum Health", style);
-            skillReact.y += entryHeight + buttonSpacing;
+            boxRect.y = skillRect.y - 4f;
+            GUI.Box(boxRect, GUIContent.none);
+            GUI.Label(skillRect, "Maximum Health", style);
+            skillRect.y += entryHeight + buttonSpacing;
 
-            boxReact.y = skillReact.y - 4f;
-            GUI.Box(boxReact, GUIContent.none);
-            GUI.Label(skillReact, "Maximum Carry Weight", style);
-            skillReact.y += entryHeight + buttonSpacing;
+            boxRect.y = skillRect.y - 4f;
+            GUI.Box(boxRect, GUIContent.none);
+            GUI.Label(skillRect, "Maximum Carry Weight", style);
+            skillRect.y += entryHeight + buttonSpacing;
 
-            boxReact.y = skillReact.y - 4f;
-            GUI.Box(boxReact, GUIContent.none);
-            GUI.Label(skillReact, "Accuracy", style);
-            skillReact.y += entryHeight + buttonSpacing;
+            boxRect.y = skillRect.y - 4f;
+            GUI.Box(boxRect, GUIContent.none);
+            GUI.Label(skillRect, "Accuracy", style);
+            skillRect.y += entryHeight + buttonSpacing;
 
-            boxReact.y = skillReact.y - 4f;
-            GUI.Box(boxReact, GUIContent.none);
-            GUI.Label(skillReact, "Shoot Distance", style);
-            skillReact.y += entryHeight + buttonSpacing;
+            boxRect.y = skillRect.y - 4f;
+            GUI.Box(boxRect, GUIContent.none);
+            GUI.Label(skillRect, "Shoot Distance", style);
+            skillRect.y += entryHeight + buttonSpacing;
 
-            boxReact.y = skillReact.y - 4f;
-            GUI.Box(boxReact, GUIContent.none);
-            GUI.Label(skillReact, "Estimation", style);
+            boxRect.y = skillRect.y - 4f;
+            GUI.Box(boxRect, GUIContent.none);
+            GUI.Label(skillRect, "Estimation", style);
 
             // The second column reuses the row rect, moved 690 to the right, for the "n/3" values.
             // Its rows have the same heights and order as the labels above.
-            skillReact.x += 690f;
-            skillReact.width -= 690f;
-            skillReact.y = 20f + sh * 0.5f - nsy * 0.5f;
-            GUI.Label(skillReact, skillHealthMax + "/3", style);
-            skillReact.y += entryHeight + buttonSpacing;
-            GUI.Label(skillReact, skillCarry + "/3", style);
-            skillReact.y += entryHeight + buttonSpacing;
-            GUI.Label(skillReact, skillAccuracy + "/3", style);
-            skillReact.y += entryHeight + buttonSpacing;
-            GUI.Label(skillReact, skillDistance + "/3", style);
-            skillReact.y += entryHeight + buttonSpacing;
-            GUI.Label(skillReact, skillEstimate + "/3", style);
+            skillRect.x += 690f;
+            skillRect.width -= 690f;
+            skillRect.y = 20f + sh * 0.5f - skillsHeight * 0.5f;
+            GUI.Label(skillRect, skillHealthMax + "/3", style);
+            skillRect.y += entryHeight + buttonSpacing;
+            GUI.Label(skillRect, skillCarry + "/3", style);
+            skillRect.y += entryHeight + buttonSpacing;
+            GUI.Label(skillRect, skillAccuracy + "/3", style);
+            skillRect.y += entryHeight + buttonSpacing;
+            GUI.Label(skillRect, skillDistance + "/3", style);
+            skillRect.y += entryHeight + buttonSpacing;
+            GUI.Label(skillRect, skillEstimate + "/3", style);
         }
 
         public void SetFog(float distStart, float distEnd, Color color)

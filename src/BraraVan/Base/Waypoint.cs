@@ -80,11 +80,11 @@ namespace BraraVan.Base
                 // from the centre.
                 return worldPos + Base.Helpers.Math.Rotate(t, Vector3.up, idx == 0 ? 90 : -90) * Main.Inst.tileSize * 0.25f;
             }
-            var asd = SimplexNoise.NormalizedNoise(worldPos.x * 0.1f, worldPos.y * 0.1f, worldPos.z * 0.1f);
+            var noise = SimplexNoise.NormalizedNoise(worldPos.x * 0.1f, worldPos.y * 0.1f, worldPos.z * 0.1f);
             // Noise rotates the corner order by waypoint position; beyond four occupants, corners
             // are shared.
-            var idx2 = (idx + Mathf.FloorToInt(Mathf.Clamp01(asd) * 4f)) % 4;
-            return worldPos + addPos[idx2] * Main.Inst.tileSize * 0.25f;
+            var corner = (idx + Mathf.FloorToInt(Mathf.Clamp01(noise) * 4f)) % 4;
+            return worldPos + addPos[corner] * Main.Inst.tileSize * 0.25f;
         }
     }
 }
