@@ -211,7 +211,7 @@ namespace BraraVan
 				}
 				SetUVs (billbDir, 2);
 				ShootEffect effect = Instantiate (shootEffect, transform.position + Vector3.up * 0.35f, Quaternion.identity);
-				effect.GetComponent<ShootEffect> ().Init (Main.Inst.Player.transform.position, Vector3.up, 0.5f * time, hit ? 0.1f : 0.5f);
+				effect.Init (Main.Inst.Player.transform.position, Vector3.up, 0.5f * time, hit ? 0.1f : 0.5f);
 				Timing.CallDelayed (0.5f * time, delegate() {
 					if (dead) {
 						return;

@@ -351,8 +351,7 @@ namespace BraraVan {
             for (int i = 0; i < 4; ++i) {
                 Tile n;
                 var p3 = tile.pos3 + dirsPos3[i];
-                var has = allTilesByPos.TryGetValue(p3, out n);
-                if (has && n.wp != null) {
+                if (allTilesByPos.TryGetValue(p3, out n) && n.wp != null) {
                     n.wp.neighbours.Add(tile.wp);
                     tile.wp.neighbours.Add(n.wp);
                 }

@@ -595,7 +595,7 @@ namespace BraraVan
 
             CreateShadow(i.transform, 0.8f);
 
-            return i.GetComponent<Item>();
+            return i;
         }
 
         /// <summary>

@@ -31,7 +31,7 @@ namespace BraraVan {
             ammo = startAmmo;
         }
 
-        // Adds up toi max ammo. Returns amount added.
+        // Adds up to max ammo. Returns amount added.
         public int AddAmmo(int add) {
             int before = ammo;
             // Clamped to maxAmmo, so the return is what actually fit. For example, with ammo 18,
@@ -63,7 +63,7 @@ namespace BraraVan {
             var shoot = Instantiate(shootEffect, nozzleTrans.position, Quaternion.identity);
             // Hits end on hitPos. Misses end at a random point on a 0.35 circle around it, so the
             // shot visibly goes wide.
-            shoot.GetComponent<ShootEffect>().Init(hitPos, Vector3.zero, time, isHit ? 0 : 0.35f);
+            shoot.Init(hitPos, Vector3.zero, time, isHit ? 0 : 0.35f);
             // Misses still call GetShot, with 0 damage, so the target shows its miss feedback.
             target.GetShot(isHit ? damage : 0, hitPos, hitNrm);
             return true;
@@ -75,7 +75,7 @@ namespace BraraVan {
             Vector3 delta = target.GetPos() - transform.position;
             // Player distance skill shortens the range. For example, 5 world units at tileSize 1
             // is 5 tiles; with skillDistance 2 that becomes 5 - 2.5 = 2.5 tiles.
-            float tileDist = (delta).magnitude / Main.Inst.tileSize - Main.Inst.Player.skillDistance * 1.25f;
+            float tileDist = delta.magnitude / Main.Inst.tileSize - Main.Inst.Player.skillDistance * 1.25f;
 
             float accDist = 1;
             // Beyond maxDistance the distance part is 0, and within minDistance it is 1. Only the
